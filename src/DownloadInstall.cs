@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using Newtonsoft.Json.Linq;
-using SearchTextBox;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -52,7 +52,6 @@ namespace VelneVo.ViewModel
             get { return loadingVisibility; }
             set
             {
-                loadingVisibility = value;
                 SetProperty(ref loadingVisibility, value);
             }
         }
@@ -65,7 +64,6 @@ namespace VelneVo.ViewModel
             get { return titleVisibility; }
             set
             {
-                titleVisibility = value;
                 SetProperty(ref titleVisibility, value);
             }
         }
@@ -77,7 +75,6 @@ namespace VelneVo.ViewModel
             get { return noRemindNumVisibility; }
             set
             {
-                noRemindNumVisibility = value;
                 SetProperty(ref noRemindNumVisibility, value);
             }
         }
@@ -90,7 +87,6 @@ namespace VelneVo.ViewModel
             get { return betaNum; }
             set
             {
-                betaNum = value;
                 SetProperty(ref betaNum, value);
             }
         }
@@ -103,7 +99,6 @@ namespace VelneVo.ViewModel
             get { return noRemindNum; }
             set
             {
-                noRemindNum = value;
                 SetProperty(ref noRemindNum, value);
             }
         }
@@ -116,7 +111,6 @@ namespace VelneVo.ViewModel
             get { return updateVisibility; }
             set
             {
-                updateVisibility = value;
                 SetProperty(ref updateVisibility, value);
             }
         }
@@ -128,7 +122,6 @@ namespace VelneVo.ViewModel
             get { return noRemindVisibility; }
             set
             {
-                noRemindVisibility = value;
                 SetProperty(ref noRemindVisibility, value);
             }
         }
@@ -141,7 +134,6 @@ namespace VelneVo.ViewModel
             get { return cusVisible; }
             set
             {
-                cusVisible = value; 
                 SetProperty(ref cusVisible, value);
             }
         }
@@ -153,7 +145,6 @@ namespace VelneVo.ViewModel
             get { return officialNum; }
             set
             {
-                officialNum = value;
                 SetProperty(ref officialNum, value); 
             }
         }
@@ -410,7 +401,6 @@ namespace VelneVo.ViewModel
             get { return updateSoftVersion; }
             set
             {
-                updateSoftVersion = value;
                 SetProperty(ref updateSoftVersion, value);
             }
         }
@@ -543,7 +533,7 @@ namespace VelneVo.ViewModel
                 if (softinfo.IsTestVersion)
                 {
                     listInfo.betaList.Add(softinfo);
-                    listInfo.CurrentItems = listInfo.officialList;
+                    listInfo.CurrentItems = listInfo.betaList;
                     listInfo.TagTitle = "测试版";
                     listInfo.CustVisible = "Visible";
                     // The check keeps listInfo from being added twice when it is already listed.
