@@ -51,6 +51,11 @@ static int Find(const int *ids, int count, int id)
     return -1;
 }
 
+static void Add(int *ids, int *count, int id)
+{
+    if (Find(ids, *count, id) < 0 && *count < MAX_SOFT) ids[(*count)++] = id;
+}
+
 static int Remove(int *ids, int *count, int id)
 {
     int i = Find(ids, *count, id);
@@ -129,8 +134,7 @@ static DWORD WINAPI Work(LPVOID arg)
         t.install(t.id, percent);
     }
     EnterCriticalSection(&guard);
-    if (Find(installed, installedCount, t.id) < 0 && installedCount < MAX_SOFT)
-        installed[installedCount++] = t.id;
+    Add(installed, &installedCount, t.id);
     LeaveCriticalSection(&guard);
     t.complete(t.id, 1);
     return 0;
@@ -158,8 +162,7 @@ __declspec(dllexport) int __stdcall DownloaInstallSoftware(int softId, DownloadP
 __declspec(dllexport) int __stdcall CancelDownloadInstallTask(int softId)
 {
     EnterCriticalSection(&guard);
-    if (Find(cancelled, cancelledCount, softId) < 0 && cancelledCount < MAX_SOFT)
-        cancelled[cancelledCount++] = softId;
+    Add(cancelled, &cancelledCount, softId);
     LeaveCriticalSection(&guard);
     return 1;
 }
