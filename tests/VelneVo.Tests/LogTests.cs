@@ -4,6 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 
+// The tests share the program folder's files: this one reads VelneVo.log while others write it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VelneVo.Tests
 {
     public class LogTests
