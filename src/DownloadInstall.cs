@@ -518,7 +518,7 @@ namespace VelneVo {
                                     count++;
                                     delList.Add(info);
                                 }
-                                else
+                                else if (info2.PrgValue == 100)
                                 {
                                     delList.Add(info);
                                 }
