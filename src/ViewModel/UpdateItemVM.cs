@@ -26,6 +26,8 @@ namespace VelneVo.ViewModel
         private string updateVisibility = "Collapsed";
         private string noRemindVisibility = "Collapsed";
         UpdateSoftListInfo listInfo;
+        // The beta group is shown apart from the official one; it shows listInfo.betaList.
+        UpdateSoftListInfo betaListInfo = new UpdateSoftListInfo();
         
         private ObservableCollection<UpdateSoftListInfo> updateSoftVersion = new ObservableCollection<UpdateSoftListInfo>();
         string systemBase;
@@ -351,9 +353,9 @@ namespace VelneVo.ViewModel
                         UpdateVisibility = "Visible";
                         TitleVisibility = "Visible";
                         BetaNum = listInfo.betaList.Count;
-                        listInfo.TagTitle = "测试版";
-                        listInfo.CurrentItems = listInfo.betaList;
-                        UpdateSoftVersion.Add(listInfo);
+                        betaListInfo.TagTitle = "测试版";
+                        betaListInfo.CurrentItems = listInfo.betaList;
+                        UpdateSoftVersion.Add(betaListInfo);
                     }
                     else
                     {
@@ -448,7 +450,7 @@ namespace VelneVo.ViewModel
             // When both lists are empty the whole update list is collapsed.
             if (listInfo.officialList.Count == 0 && listInfo.betaList.Count == 0)
             {
-                listInfo.CustVisible = "Collapsed";
+                listInfo.CustVisible = betaListInfo.CustVisible = "Collapsed";
             }
             MainWindow.Instance.ShowUpdate(this);
         }
@@ -533,13 +535,13 @@ namespace VelneVo.ViewModel
                 if (softinfo.IsTestVersion)
                 {
                     listInfo.betaList.Add(softinfo);
-                    listInfo.CurrentItems = listInfo.betaList;
-                    listInfo.TagTitle = "测试版";
-                    listInfo.CustVisible = "Visible";
-                    // The check keeps listInfo from being added twice when it is already listed.
-                    if (!UpdateSoftVersion.Contains(listInfo))
+                    betaListInfo.CurrentItems = listInfo.betaList;
+                    betaListInfo.TagTitle = "测试版";
+                    betaListInfo.CustVisible = "Visible";
+                    // The check keeps the group from being added twice when it is already listed.
+                    if (!UpdateSoftVersion.Contains(betaListInfo))
                     {
-                        UpdateSoftVersion.Add(listInfo);
+                        UpdateSoftVersion.Add(betaListInfo);
                     }
                     BetaNum = BetaNum + 1;
                 }
