@@ -30,7 +30,6 @@ namespace VelneVo.ViewModel
         UpdateSoftListInfo betaListInfo = new UpdateSoftListInfo();
         
         private ObservableCollection<UpdateSoftListInfo> updateSoftVersion = new ObservableCollection<UpdateSoftListInfo>();
-        string systemBase;
         private ObservableCollection<SoftDetailInfo> updateSoftNoRemind = new ObservableCollection<SoftDetailInfo>();
         /// <summary>
         /// The ignored-id file sits next to the executable.
@@ -269,7 +268,8 @@ namespace VelneVo.ViewModel
         {
             // Keeps only the drive of the system folder, e.g. "C:" from "C:\Windows\System32", so
             // the logo folder is looked up on the system drive.
-            systemBase = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            // A local, since each update entry runs this on its own thread.
+            string systemBase = Environment.GetFolderPath(Environment.SpecialFolder.System);
             systemBase = systemBase.Substring(0, 2);
             systemBase = systemBase + @"\ProgramData\Tencent\SoftMgr_Evritra\SoftMgr\logo";
             string fileFolder = systemBase + "\\\\";
