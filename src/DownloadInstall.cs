@@ -195,16 +195,21 @@ namespace VelneVo {
                         }
 
                     }
-                    foreach (CommandListBox.SoftDetailInfo info2 in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
-                    {                 
-                        if (iSoftID == info2.SoftId)
-                        {
-                            info2.PrgValue = iDownloadPercent;
-                            info2.SoftOprStatus = "下载完成";
+                    // The bound lists are read and changed on the UI thread, so this engine thread
+                    // does not walk them while the UI thread adds or removes a row.
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        foreach (CommandListBox.SoftDetailInfo info2 in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
+                        {                 
+                            if (iSoftID == info2.SoftId)
+                            {
+                                info2.PrgValue = iDownloadPercent;
+                                info2.SoftOprStatus = "下载完成";
+                            }
                         }
-                    }
 
-                    RemoveAndAddDownloaded(iSoftID);
+                        RemoveAndAddDownloaded(iSoftID);
+                    }));
 
                 }
                 else
@@ -212,16 +217,19 @@ namespace VelneVo {
                     MainWindow.Instance.Locator.ListVM.DownloadingNum = "(" + ScriptObject.Num + ")";
                 }
 
-                foreach (CommandListBox.SoftDetailInfo info in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
-                { 
-                    if(iSoftID == info.SoftId)
-                    {
-                        info.PrgValue = iDownloadPercent;
-                        // The speed is divided as an integer, so 5000 bytes per second shows as
-                        // "4KB/S" and anything under 1024 shows as "0KB/S".
-                        info.SoftOprStatus = "正在下载  " + iSpeed/1024 + "KB/S";
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    foreach (CommandListBox.SoftDetailInfo info in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
+                    { 
+                        if(iSoftID == info.SoftId)
+                        {
+                            info.PrgValue = iDownloadPercent;
+                            // The speed is divided as an integer, so 5000 bytes per second shows as
+                            // "4KB/S" and anything under 1024 shows as "0KB/S".
+                            info.SoftOprStatus = "正在下载  " + iSpeed/1024 + "KB/S";
+                        }
                     }
-                }
+                }));
 
                 try
                 {
@@ -257,14 +265,17 @@ namespace VelneVo {
             {
 
 
-                foreach (CommandListBox.SoftDetailInfo info2 in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (iSoftID == info2.SoftId)
+                    foreach (CommandListBox.SoftDetailInfo info2 in MainWindow.Instance.Locator.ListVM.DownloadSoftList)
                     {
-                        info2.SoftOprStatus = "正在安装";
-                        info2.InstallValue = iInstallPercent;        
+                        if (iSoftID == info2.SoftId)
+                        {
+                            info2.SoftOprStatus = "正在安装";
+                            info2.InstallValue = iInstallPercent;        
+                        }
                     }
-                }
+                }));
 
                 // web上更新页面不刷新安装进度
                 if (ScriptObject.OprType != PageType.update.ToString())
@@ -413,7 +424,7 @@ namespace VelneVo {
                 if (iWorkState == (int)WorkState.STATE_IDLE)
                 {
 
-                    RemoveAndAddDownloaded(iSoftID);
+                    Application.Current.Dispatcher.Invoke(new Action(() => RemoveAndAddDownloaded(iSoftID)));
                     
                     if (ScriptObject.OprType == PageType.home.ToString())
                     {
