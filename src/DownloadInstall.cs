@@ -784,12 +784,14 @@ namespace VelneVo {
             {
                 int num = fullName.LastIndexOf("\\");
                 string workingDir = fullName.Substring(0, num);
-                Process appProcess = new Process();
-                appProcess.StartInfo.FileName = fullName;
-                appProcess.StartInfo.WorkingDirectory = workingDir;
-                appProcess.StartInfo.Verb = "Open";
-                appProcess.StartInfo.CreateNoWindow = true;
-                appProcess.Start();
+                using (Process appProcess = new Process())
+                {
+                    appProcess.StartInfo.FileName = fullName;
+                    appProcess.StartInfo.WorkingDirectory = workingDir;
+                    appProcess.StartInfo.Verb = "Open";
+                    appProcess.StartInfo.CreateNoWindow = true;
+                    appProcess.Start();
+                }
                 bRet = true;
             }
             catch (Exception e)
