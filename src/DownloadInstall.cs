@@ -516,7 +516,6 @@ namespace VelneVo {
                     {
 
                         int count;
-                        CommandListBox.SoftDetailInfo info2 = info;
                         // With an empty downloaded list the inner loop would never run, so the
                         // first completed item is handled in the else branch.
                         if (MainWindow.Instance.Locator.ListVM.DownloadedSoftList.Count != 0)
@@ -524,43 +523,43 @@ namespace VelneVo {
                             count = 0;
                             foreach (CommandListBox.SoftDetailInfo info3 in MainWindow.Instance.Locator.ListVM.DownloadedSoftList)
                             {
-                                if (info3.SoftId == info2.SoftId && info2.PrgValue == 100)
+                                if (info3.SoftId == info.SoftId && info.PrgValue == 100)
                                 {
                                     count++;
                                     delList.Add(info);
                                 }
-                                else if (info2.PrgValue == 100)
+                                else if (info.PrgValue == 100)
                                 {
                                     delList.Add(info);
                                 }
                             }
                             
-                            if (count == 0 && info2.PrgValue == 100)
+                            if (count == 0 && info.PrgValue == 100)
                             {
                                 // DownloadedSoftList is bound to the UI, so it is changed through
                                 // the application dispatcher.
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    info2.IsShowOpenBtn = "True";
-                                    info2.IsShowPgr = "False";
+                                    info.IsShowOpenBtn = "True";
+                                    info.IsShowPgr = "False";
                                     MainWindow.Instance.Locator.ListVM.DownloadedNum = "(" + ScriptObject.DownloadedNum + ")";
                                     // The status becomes the download date, for example
                                     // "2024/05/01下载".
-                                    info2.SoftOprStatus = DateTime.Now.ToString("yyyy/MM/dd") + "下载";
-                                    MainWindow.Instance.Locator.ListVM.DownloadedSoftList.Add(info2);
+                                    info.SoftOprStatus = DateTime.Now.ToString("yyyy/MM/dd") + "下载";
+                                    MainWindow.Instance.Locator.ListVM.DownloadedSoftList.Add(info);
                                     delList.Add(info);
                                 }));
                             }
                         }
-                        else if (info2.PrgValue == 100)
+                        else if (info.PrgValue == 100)
                         {
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                info2.IsShowOpenBtn = "True";
-                                info2.IsShowPgr = "False";
+                                info.IsShowOpenBtn = "True";
+                                info.IsShowPgr = "False";
                                 MainWindow.Instance.Locator.ListVM.DownloadedNum = "(" + ScriptObject.DownloadedNum + ")";
-                                info2.SoftOprStatus = DateTime.Now.ToString("yyyy/MM/dd") + "下载";
-                                MainWindow.Instance.Locator.ListVM.DownloadedSoftList.Add(info2);
+                                info.SoftOprStatus = DateTime.Now.ToString("yyyy/MM/dd") + "下载";
+                                MainWindow.Instance.Locator.ListVM.DownloadedSoftList.Add(info);
 
                                 delList.Add(info);
                             }));
