@@ -363,8 +363,7 @@ namespace VelneVo.ViewModel
                     }
                     MainWindow.Instance.UpdateMainUI();
                 });
-                Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
-                dispatcher.BeginInvoke(action, new object[] { });
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
                 
             }
             catch (Exception ex)
